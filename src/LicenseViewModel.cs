@@ -92,6 +92,7 @@ public class ManicTimeServerWizardModule : Autofac.Module
 		}
 
 		builder.RegisterAssemblyTypes(Assembly.GetExecutingAssembly()).Where(t => t.ImplementsInterface<IWindowInitializer>());
+		builder.RegisterAssemblyTypes(Assembly.GetExecutingAssembly()).Where(t => t.ImplementsInterface<ServerWizard.IDataPreloader>()).As<ServerWizard.IDataPreloader>().SingleInstance();
 
 		// This type also matches the loop above; in Autofac the later registration wins, so one
 		// shared instance is resolved.

@@ -66,17 +66,20 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging
             WriteError(LogEntries.ExceptionLogEntry.Create(ex));
         }
 
-        public static void WriteError([StringFormatMethod("format")] string format, params object[] args)
+        [StringFormatMethod("format")]
+        public static void WriteError(string format, params object[] args)
         {
             WriteError(format.WithArgs(args));
         }
 
-        public static void WriteInfo([StringFormatMethod("format")] string format, params object[] args)
+        [StringFormatMethod("format")]
+        public static void WriteInfo(string format, params object[] args)
         {
             WriteInfo(format.WithArgs(args));
         }
 
-        public static void WriteDebug([StringFormatMethod("format")] string format, params object[] args)
+        [StringFormatMethod("format")]
+        public static void WriteDebug(string format, params object[] args)
         {
             WriteDebug(format.WithArgs(args));
         }
@@ -176,7 +179,8 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging
             }
         }
 
-        private static void WriteFormat(LogEntryType level, [StringFormatMethod("format")] string format, params object[] args)
+        [StringFormatMethod("format")]
+        private static void WriteFormat(LogEntryType level, string format, params object[] args)
         {
             var entry = JsonSerialize(format.WithArgs(args));
             Write(level, string.Empty, entry.Item1, entry.Item2, false);

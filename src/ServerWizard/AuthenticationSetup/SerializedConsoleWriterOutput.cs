@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
-using Common;
 using Oblatix.ManicTime.ServerWizard.Infrastructure;
-using Oblatix.ManicTime.ServerWizard.ServerWizardGUI;
 using Newtonsoft.Json;
 
 namespace Oblatix.ManicTime.ServerWizard.ServerWizard.AuthenticationSetup

@@ -4,7 +4,7 @@ public static class PostgreSetupHelper
 {
     /// <summary>
     /// Builds an Npgsql connection string; with Windows sign-in the username and password are
-    /// ignored.
+    /// left out, so Npgsql signs in with the Windows account.
     /// </summary>
     public static string BuildConnectionString(string host, int port, string databaseName, string username, string password, bool useWindowsAuthentication = false)
     {
@@ -28,8 +28,7 @@ public static class PostgreSetupHelper
 
     private static string BuildWindowsAuthenticationConnectionString(string host, int port, string databaseName)
     {
-        var auth = "Trusted_Connection=True;";
-        return BuildBaseConnectionString(host, port, databaseName) + " " + auth;
+        return BuildBaseConnectionString(host, port, databaseName);
     }
 
     private static string BuildBaseConnectionString(string host, int port, string databaseName)

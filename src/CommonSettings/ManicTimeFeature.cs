@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.ServerWizard.CommonSettings;
+
+public enum ManicTimeFeature
+{
+	Server
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.ServerWizard.CommonSettings;
+
+public enum WizardMode
+{
+	Regular,
+	MsiUpgrade
+}

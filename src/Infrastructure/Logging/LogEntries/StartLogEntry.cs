@@ -1,0 +1,12 @@
+namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging.LogEntries
+{
+    public class StartLogEntry
+    {
+        public SystemInfo? SystemInfo { get; }
+
+        public StartLogEntry(SystemInfo? systemInfo)
+        {
+            SystemInfo = systemInfo;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Ui
+{
+    public interface INamed
+    {
+        string Name { get; }
+    }
+}

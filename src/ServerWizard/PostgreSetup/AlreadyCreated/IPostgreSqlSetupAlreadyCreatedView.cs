@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.AlreadyCreated
+{
+	public interface IPostgreSqlSetupAlreadyCreatedView
+	{
+		void SetSqlServerPassword(string password);
+	}
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.CreateNew;
+
+public interface IPostgreSqlSetupCreateNewView
+{
+	void SetSqlServerPassword(string password);
+}
