@@ -69,19 +69,19 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging
         [StringFormatMethod("format")]
         public static void WriteError(string format, params object[] args)
         {
-            WriteError(format.WithArgs(args));
+            WriteError((object)format.WithArgs(args));
         }
 
         [StringFormatMethod("format")]
         public static void WriteInfo(string format, params object[] args)
         {
-            WriteInfo(format.WithArgs(args));
+            WriteInfo((object)format.WithArgs(args));
         }
 
         [StringFormatMethod("format")]
         public static void WriteDebug(string format, params object[] args)
         {
-            WriteDebug(format.WithArgs(args));
+            WriteDebug((object)format.WithArgs(args));
         }
 
         public static void WriteError(object value)

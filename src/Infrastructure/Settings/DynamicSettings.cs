@@ -43,7 +43,11 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Settings
 
                 if (i == tokens.Length - 1)
                 {
-                    settings[token] = value;
+                    // Null removes the key; the serializer keeps null entries of an ExpandoObject.
+                    if (value == null)
+                        settings.Remove(token);
+                    else
+                        settings[token] = value;
                     break;
                 }
 
@@ -55,8 +59,8 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Settings
                 settings = (IDictionary<string, object?>)settings[token]!;
             }
 
-            // A second round trip drops null values through the serializer settings, so Update
-            // with null removes the key from the result.
+            // A second round trip stores the new value as the JSON holds it, e.g. an int as a
+            // long.
             return new DynamicSettings(DynamicSettingsSerializer.Serialize(updatedSettings._settings), _logError);
         }
 
