@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging
 {
     /// <summary>
-    /// Thread-safe cache that keeps the most recently used entries; setting a new key at full
-    /// capacity drops the least recently used one.
+    /// Thread-safe cache that keeps the most recently set entries; setting a new key at full
+    /// capacity drops the least recently set one.
     /// </summary>
     public class LruCache<TKey, TValue> where TKey : notnull
     {
@@ -26,16 +26,6 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Logging
 
         public TValue this[TKey key]
         {
-            get
-            {
-                lock (_lock)
-                {
-                    var node = _entries[key];
-                    _usage.Remove(node);
-                    _usage.AddFirst(node);
-                    return node.Value.Value;
-                }
-            }
             set
             {
                 lock (_lock)

@@ -34,9 +34,6 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Settings
                 if (value is ExpandoObject || value is List<object>)
                     return JToken.FromObject(value).ToObject<T>();
 
-                if (type.IsEnum)
-                    return (T)(value is string text ? Enum.Parse(type, text, true) : Enum.ToObject(type, value));
-
                 return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
