@@ -3,10 +3,13 @@ using System.Threading.Tasks;
 using Npgsql;
 using Oblatix.ManicTime.ServerWizard.CommonSettings;
 using Oblatix.ManicTime.ServerWizard.Infrastructure.Settings;
+using Oblatix.ManicTime.ServerWizard.ServerWizard;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.DatabaseStructureCreation;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.Initial;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.AlreadyCreated;
+using Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.CreateNew;
+using Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.CreateNew.DatabaseCredentials;
 using Xunit;
 
 namespace Oblatix.ManicTime.ServerWizard.Tests;
@@ -19,19 +22,19 @@ public class PostgreSqlSetupTests
 {
 	private const string Password = "ManicTimePassword";
 
-	private class PasswordView : IPostgreSqlSetupAlreadyCreatedView
+	private class PasswordView : IPostgreSqlSetupAlreadyCreatedView, IPostgreSqlSetupCreateNewView
 	{
 		public string Password { get; private set; }
 
 		public void SetSqlServerPassword(string password) => Password = password;
 	}
 
-	private static PostgreSqlSetupAlreadyCreatedViewModel ShowPage(TestWizard test)
+	private static TPage ShowPage<TPage>(TestWizard test) where TPage : WizardPage
 	{
 		test.Next();
-		test.Page<InitialViewModel>().SelectedNextPage = typeof(PostgreSqlSetupAlreadyCreatedViewModel);
+		test.Page<InitialViewModel>().SelectedNextPage = typeof(TPage);
 		test.Next();
-		var page = Assert.IsType<PostgreSqlSetupAlreadyCreatedViewModel>(test.Wizard.CurrentPage);
+		var page = Assert.IsType<TPage>(test.Wizard.CurrentPage);
 		page.AttachView(new PasswordView());
 		return page;
 	}
@@ -47,7 +50,7 @@ public class PostgreSqlSetupTests
 	public async Task ValidatedDatabasesAreWrittenIntoTheSettingsFile()
 	{
 		var test = new TestWizard();
-		var page = ShowPage(test);
+		var page = ShowPage<PostgreSqlSetupAlreadyCreatedViewModel>(test);
 		page.SetSqlServerPassword(Password);
 
 		Assert.Equal(TristateMessageStatus.Success, await Validate(page));
@@ -76,7 +79,7 @@ public class PostgreSqlSetupTests
 	public async Task AWrongPasswordOrAnEmptyDatabaseNameEndsInError()
 	{
 		var test = new TestWizard();
-		var page = ShowPage(test);
+		var page = ShowPage<PostgreSqlSetupAlreadyCreatedViewModel>(test);
 
 		page.SetSqlServerPassword("wrong password");
 		Assert.Equal(TristateMessageStatus.Error, await Validate(page));
@@ -86,6 +89,24 @@ public class PostgreSqlSetupTests
 		page.DatabaseName = "";
 		Assert.Equal(TristateMessageStatus.Error, await Validate(page));
 		Assert.EndsWith("Enter core database name." + System.Environment.NewLine, test.SetupLog.SetupLogText);
+	}
+
+	[Fact]
+	public void CreateNewPageGivesTheTypedPasswordBackWhenTheUserComesBack()
+	{
+		var test = new TestWizard();
+		var page = ShowPage<PostgreSqlSetupCreateNewViewModel>(test);
+		page.SetSqlServerPassword(Password);
+
+		test.Next();
+		Assert.IsType<PostgreSqlSetupCredentialsViewModel>(test.Wizard.CurrentPage);
+		page.DetachView();
+		test.Wizard.BackCommand.Execute(null);
+		Assert.Same(page, test.Wizard.CurrentPage);
+
+		var view = new PasswordView();
+		page.AttachView(view);
+		Assert.Equal(Password, view.Password);
 	}
 
 	[Fact]
