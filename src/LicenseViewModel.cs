@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -71,9 +72,14 @@ public class ApplicationController
 		foreach (var arg in args.Skip(1))
 			psi.ArgumentList.Add(arg);
 		psi.ArgumentList.Add("elevated");
-		Process.Start(psi);
-		// If the user declines the elevation prompt, Process.Start throws before this shutdown is
-		// reached.
+		try
+		{
+			Process.Start(psi);
+		}
+		catch (Win32Exception)
+		{
+			// The user declined the elevation prompt; the wizard still shuts down.
+		}
 		Exit();
 	}
 }

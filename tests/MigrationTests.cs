@@ -40,6 +40,8 @@ public class MigrationTests
 	{
 		var source = InstalledServer();
 		var test = new TestWizard(source);
+		// A copy kept from an earlier migration is replaced.
+		File.WriteAllText(Path.Combine(test.TargetDirectory, "ManicTimeServer.exe.old.config"), "<earlier />");
 
 		var page = await ShowPage(test);
 

@@ -92,6 +92,21 @@ public class PostgreSqlSetupTests
 	}
 
 	[Fact]
+	public async Task ADatabaseNameEditedAfterValidationIsNotSavedUnvalidated()
+	{
+		var test = new TestWizard();
+		var page = ShowPage<PostgreSqlSetupAlreadyCreatedViewModel>(test);
+		page.SetSqlServerPassword(Password);
+		Assert.Equal(TristateMessageStatus.Success, await Validate(page));
+
+		page.ReportDatabaseName = "ManicTimeCore";
+		test.Next();
+
+		Assert.Same(page, test.Wizard.CurrentPage);
+		Assert.Contains("Server connection has not been successfully validated yet", test.SetupLog.SetupLogText);
+	}
+
+	[Fact]
 	public void CreateNewPageGivesTheTypedPasswordBackWhenTheUserComesBack()
 	{
 		var test = new TestWizard();
@@ -110,7 +125,7 @@ public class PostgreSqlSetupTests
 	}
 
 	[Fact]
-	public void WindowsAuthenticationStringIsAcceptedByNpgsql()
+	public void BuiltStringsAreReadByNpgsqlAsTyped()
 	{
 		var connectionString = PostgreSetupHelper.BuildConnectionString("localhost", 5432, "ManicTimeCore", "ManicTimeUser", Password, useWindowsAuthentication: true);
 
@@ -118,5 +133,11 @@ public class PostgreSqlSetupTests
 		Assert.Equal("ManicTimeCore", builder.Database);
 		Assert.Null(builder.Username);
 		Assert.Null(builder.Password);
+
+		// A ';' or '=' in a typed value stays part of that value.
+		builder = new NpgsqlConnectionStringBuilder(PostgreSetupHelper.BuildConnectionString("localhost", 5432, "Core;Reports", "ManicTimeUser", "pass;word=1"));
+		Assert.Equal("Core;Reports", builder.Database);
+		Assert.Equal("ManicTimeUser", builder.Username);
+		Assert.Equal("pass;word=1", builder.Password);
 	}
 }

@@ -1,7 +1,11 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
+using Microsoft.Data.SqlClient;
 using Oblatix.ManicTime.ServerWizard.CommonSettings;
+using Oblatix.ManicTime.ServerWizard.Infrastructure.Settings;
 using Oblatix.ManicTime.ServerWizard.ServerWizard;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.Initial;
 using Oblatix.ManicTime.ServerWizard.ServerWizard.SqlSetup.AlreadyCreated;
@@ -72,5 +76,33 @@ public class SqlSetupTests
 		Assert.Equal(TristateMessageStatus.Error, await Validate(page));
 		Assert.Contains("Validating connection to database 'ManicTimeCore' ...", test.SetupLog.SetupLogText);
 		Assert.Null(page.BusyText);
+	}
+
+	/// <summary>
+	/// No SQL Server answers here, so a passed validation is stood in by its status.
+	/// </summary>
+	[Fact]
+	public async Task OnlyValidatedValuesAreSavedAndTheyKeepTheirMeaning()
+	{
+		var test = new TestWizard();
+		var page = await ShowPage(test);
+		page.SqlServerUsername = "user;name";
+		foreach (var edit in new Action[] { () => page.DatabaseName = "Core;Reports", () => page.SetSqlServerPassword("pass;word=1") })
+		{
+			page.TristateConnectionValidationStatus = TristateMessageStatus.Success;
+			edit();
+			test.Next();
+			Assert.Same(page, test.Wizard.CurrentPage);
+		}
+
+		page.TristateConnectionValidationStatus = TristateMessageStatus.Success;
+		test.Next();
+
+		var settings = new DynamicSettings(File.ReadAllText(Path.Combine(test.TargetDirectory, "ManicTimeServerSettings.json")), null);
+		var builder = new SqlConnectionStringBuilder(settings.Get<string>("database.connectionString"));
+		Assert.Equal("Core;Reports", builder.InitialCatalog);
+		Assert.Equal("user;name", builder.UserID);
+		Assert.Equal("pass;word=1", builder.Password);
+		Assert.True(builder.TrustServerCertificate);
 	}
 }

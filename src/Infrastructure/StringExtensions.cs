@@ -1,4 +1,6 @@
+using System.Data.Common;
 using System.Globalization;
+using System.Text;
 
 namespace Oblatix.ManicTime.ServerWizard.Infrastructure
 {
@@ -31,6 +33,18 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure
         public static int AsInt32(this string text)
         {
             return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : 0;
+        }
+
+        /// <summary>
+        /// The value as a connection string holds it: quoted where it has a ';', '=', a quote or
+        /// outer white space, so it stays one value. The framework's builder quotes it after a
+        /// keyword "x=", which is cut off.
+        /// </summary>
+        public static string AsConnectionStringValue(this string value)
+        {
+            var builder = new StringBuilder();
+            DbConnectionStringBuilder.AppendKeyValuePair(builder, "x", value);
+            return builder.ToString(2, builder.Length - 2);
         }
     }
 }

@@ -255,7 +255,7 @@ namespace Oblatix.ManicTime.ServerWizard.ServerWizard.Migration
 				var oldConfigurationFile = CommonSetupHelper.OldConfigurationFile(CommonSetupHelper.TempOldServerConfigurationDir);
 				if (oldConfigurationFile != null)
 				{
-					File.Move(oldConfigurationFile, Path.Combine(CommonSetupHelper.TargetConfigDir, @"ManicTimeServer.exe.old.config"));
+					File.Move(oldConfigurationFile, Path.Combine(CommonSetupHelper.TargetConfigDir, @"ManicTimeServer.exe.old.config"), overwrite: true);
 				}
 				if (File.Exists(CommonSetupHelper.TempNewServerConfigurationPath))
 				{

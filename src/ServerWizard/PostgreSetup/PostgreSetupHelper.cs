@@ -1,3 +1,5 @@
+using Oblatix.ManicTime.ServerWizard.Infrastructure;
+
 namespace Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup;
 
 public static class PostgreSetupHelper
@@ -20,9 +22,7 @@ public static class PostgreSetupHelper
 
     private static string BuildUserAuthenticationConnectionString(string host, int port, string databaseName, string username, string password)
     {
-        // Values are inserted as they are, so a ';' or '=' in the username or password would break
-        // the string.
-        var auth = $"User Id={username}; Password={password};";
+        var auth = $"User Id={username.AsConnectionStringValue()}; Password={password.AsConnectionStringValue()};";
         return BuildBaseConnectionString(host, port, databaseName) + " " + auth;
     }
 
@@ -33,7 +33,8 @@ public static class PostgreSetupHelper
 
     private static string BuildBaseConnectionString(string host, int port, string databaseName)
     {
-        // Each part ends with ';', and the auth part is appended after a space.
-        return $"Host={host}; Port={port}; Database={databaseName}; SSL Mode=Prefer;";
+        // Each part ends with ';', and the auth part is appended after a space. Typed values are
+        // quoted where needed, so a ';' or '=' in them cannot end the value.
+        return $"Host={host.AsConnectionStringValue()}; Port={port}; Database={databaseName.AsConnectionStringValue()}; SSL Mode=Prefer;";
     }
 }

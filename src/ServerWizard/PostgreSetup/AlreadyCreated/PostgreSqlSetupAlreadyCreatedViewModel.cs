@@ -190,6 +190,8 @@ namespace Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.AlreadyCreate
 
 				_databaseName = value;
 				OnPropertyChanged("DatabaseName");
+				// The tested connection strings hold the old name, so it must be validated again.
+				TristateConnectionValidationStatus = TristateMessageStatus.Unset;
 			}
 		}
 
@@ -206,6 +208,8 @@ namespace Oblatix.ManicTime.ServerWizard.ServerWizard.PostgreSetup.AlreadyCreate
 
 				_reportDatabaseName = value;
 				OnPropertyChanged("ReportDatabaseName");
+				// The tested connection strings hold the old name, so it must be validated again.
+				TristateConnectionValidationStatus = TristateMessageStatus.Unset;
 			}
 		}
 

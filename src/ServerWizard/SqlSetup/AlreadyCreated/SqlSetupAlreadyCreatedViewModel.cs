@@ -64,6 +64,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             if (_selectedServer?.Key == value?.Key) return;
             _selectedServer = value;
             OnPropertyChanged(nameof(SelectedServer));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -75,6 +76,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             if (_selectedServerText == value) return;
             _selectedServerText = value;
             OnPropertyChanged(nameof(SelectedServerText));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -105,6 +107,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             // IsWindowsAuthentication is derived from this value, so bindings to it must be told
             // as well.
             OnPropertyChanged(nameof(IsWindowsAuthentication));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -133,6 +136,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             if (_sqlServerUsername == value) return;
             _sqlServerUsername = value;
             OnPropertyChanged(nameof(SqlServerUsername));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -144,6 +148,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             if (_databaseName == value) return;
             _databaseName = value;
             OnPropertyChanged(nameof(DatabaseName));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -155,6 +160,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             if (_reportDatabaseName == value) return;
             _reportDatabaseName = value;
             OnPropertyChanged(nameof(ReportDatabaseName));
+            TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
     }
 
@@ -169,6 +175,10 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
         }
     }
 
+    /// <summary>
+    /// Set back to Unset when the server, the sign-in or a database name changes, so only
+    /// validated values are saved.
+    /// </summary>
     public TristateMessageStatus TristateConnectionValidationStatus
     {
         get => _tristateConnectionValidationStatus;
@@ -279,7 +289,6 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
 
                 IsServerListLoaded = true;
                 SetupLog.WriteInfo("Loading servers found no matches");
-                return;
             }
             else
             {
@@ -294,8 +303,6 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
                 SetupLog.WriteInfo("Loading completed");
             }
 
-            // Reached only when servers were found; the early return above leaves the status as it
-            // was.
             TristateConnectionValidationStatus = TristateMessageStatus.Unset;
         }
 
@@ -305,7 +312,15 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             this.InvokeView<ISqlSetupAlreadyCreatedView>(s => s?.SetSqlServerPassword(_sqlServerPassword));
     }
 
-    public void SetSqlServerPassword(string sqlServerPassword) => _sqlServerPassword = sqlServerPassword;
+    /// <summary>
+    /// The box hands in each change; the same password put back into it keeps the validation.
+    /// </summary>
+    public void SetSqlServerPassword(string sqlServerPassword)
+    {
+        if (_sqlServerPassword == sqlServerPassword) return;
+        _sqlServerPassword = sqlServerPassword;
+        TristateConnectionValidationStatus = TristateMessageStatus.Unset;
+    }
 
     /// <summary>
     /// async void: runs from the command, and exceptions other than those caught in VerifyDatabase
@@ -444,13 +459,14 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
 
     private bool ModifyConfigurationFile(bool isUpgrade)
     {
-        // Both strings use the same server and credentials and differ only in the database name.
+        // Both strings use the same server and credentials and differ only in the database name;
+        // typed values are quoted where needed, so a ';' or '=' in them cannot end the value.
         var targetConnectionString = IsWindowsAuthentication
-            ? $"Server={GetServerChoice}; Database={DatabaseName}; Trusted_Connection=True; TrustServerCertificate=True"
-            : $"Server={GetServerChoice}; Database={DatabaseName}; User Id={SqlServerUsername}; Password={_sqlServerPassword}; TrustServerCertificate=True";
+            ? $"Server={GetServerChoice.AsConnectionStringValue()}; Database={DatabaseName.AsConnectionStringValue()}; Trusted_Connection=True; TrustServerCertificate=True"
+            : $"Server={GetServerChoice.AsConnectionStringValue()}; Database={DatabaseName.AsConnectionStringValue()}; User Id={SqlServerUsername.AsConnectionStringValue()}; Password={_sqlServerPassword.AsConnectionStringValue()}; TrustServerCertificate=True";
         var reportingConnectionString = IsWindowsAuthentication
-            ? $"Server={GetServerChoice}; Database={ReportDatabaseName}; Trusted_Connection=True; TrustServerCertificate=True"
-            : $"Server={GetServerChoice}; Database={ReportDatabaseName}; User Id={SqlServerUsername}; Password={_sqlServerPassword}; TrustServerCertificate=True";
+            ? $"Server={GetServerChoice.AsConnectionStringValue()}; Database={ReportDatabaseName.AsConnectionStringValue()}; Trusted_Connection=True; TrustServerCertificate=True"
+            : $"Server={GetServerChoice.AsConnectionStringValue()}; Database={ReportDatabaseName.AsConnectionStringValue()}; User Id={SqlServerUsername.AsConnectionStringValue()}; Password={_sqlServerPassword.AsConnectionStringValue()}; TrustServerCertificate=True";
 
         var provider = "MsSql";
 
