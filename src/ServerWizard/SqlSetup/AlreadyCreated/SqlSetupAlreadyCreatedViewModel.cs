@@ -309,7 +309,7 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
         // Refills the password box from the stored value, since the box itself loses it when the
         // view is rebuilt.
         if (_sqlServerPassword != null)
-            this.InvokeView<ISqlSetupAlreadyCreatedView>(s => s?.SetSqlServerPassword(_sqlServerPassword));
+            InvokeView<ISqlSetupAlreadyCreatedView>(s => s?.SetSqlServerPassword(_sqlServerPassword));
     }
 
     /// <summary>
@@ -332,11 +332,11 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
         TristateConnectionValidationStatus = TristateMessageStatus.Working;
 
         BusyText = "Validating connection";
-        var fSqlServerPassword = _sqlServerPassword;
+        var password = _sqlServerPassword;
         if (!IsWindowsAuthentication)
         {
             // A password shorter than eight characters is rejected before any connection attempt.
-            if (fSqlServerPassword == null || fSqlServerPassword.Length < 8)
+            if (password == null || password.Length < 8)
             {
                 ShowError("Password is too short.");
                 TristateConnectionValidationStatus = TristateMessageStatus.Error;
@@ -402,14 +402,14 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
             SetupLog.WriteInfo("Validating connection to database '{0}' ...", DatabaseName);
             // The checks run on a worker thread so the UI stays responsive; the core database is
             // checked before the reports database.
-            if (await Task<bool>.Run(() => !VerifyDatabase(server, DatabaseName)))
+            if (await Task.Run(() => !VerifyDatabase(server, DatabaseName)))
             {
                 TristateConnectionValidationStatus = TristateMessageStatus.Error;
                 return;
             }
             
             SetupLog.WriteInfo("Validating connection to database '{0}' ...", ReportDatabaseName);
-            if (await Task<bool>.Run(() => !VerifyDatabase(server, ReportDatabaseName)))
+            if (await Task.Run(() => !VerifyDatabase(server, ReportDatabaseName)))
             {
                 TristateConnectionValidationStatus = TristateMessageStatus.Error;
                 return;
@@ -488,15 +488,15 @@ public class SqlSetupAlreadyCreatedViewModel : WizardPage
 
             // Everything after "Password=" is replaced by "***;" in the log, so the password is
             // not written there.
-            var privIndex = targetConnectionString.LastIndexOf("Password=", StringComparison.InvariantCulture);
+            var passwordPosition = targetConnectionString.LastIndexOf("Password=", StringComparison.InvariantCulture);
             SetupLog.WriteInfo("Set configuration entry [database.provider=\"MsSql\"]");
             // A Windows sign-in string has no "Password=", so it is logged whole.
-            SetupLog.WriteInfo("Set configuration entry [database.connectionString=\"{0}\"]", privIndex > 0 ? @targetConnectionString.Substring(0, privIndex + "Password=".Length) + @"***;" : @targetConnectionString);
+            SetupLog.WriteInfo("Set configuration entry [database.connectionString=\"{0}\"]", passwordPosition > 0 ? targetConnectionString.Substring(0, passwordPosition + "Password=".Length) + @"***;" : targetConnectionString);
             SetupLog.WriteInfo(@"Set configuration entry [database.name=""" + DatabaseName + @"""]");
 
-            privIndex = reportingConnectionString.LastIndexOf("Password=", StringComparison.InvariantCulture);
+            passwordPosition = reportingConnectionString.LastIndexOf("Password=", StringComparison.InvariantCulture);
             SetupLog.WriteInfo("Set configuration entry [target.provider=\"MsSql\"]");
-            SetupLog.WriteInfo("Set configuration entry [target.connectionString=\"{0}\"]", privIndex > 0 ? @reportingConnectionString.Substring(0, privIndex + "Password=".Length) + @"***;" : @reportingConnectionString);
+            SetupLog.WriteInfo("Set configuration entry [target.connectionString=\"{0}\"]", passwordPosition > 0 ? reportingConnectionString.Substring(0, passwordPosition + "Password=".Length) + @"***;" : reportingConnectionString);
             SetupLog.WriteInfo(@"Set configuration entry [database.name=""" + ReportDatabaseName + @"""]");
         }
         catch (Exception e)
