@@ -150,18 +150,18 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Settings
                 if (!settings.ContainsKey(token))
                     return false;
 
-                object? value1 = settings[token];
+                object? tokenValue = settings[token];
 
-                if (value1 == null || i == tokens.Length - 1)
+                if (tokenValue == null || i == tokens.Length - 1)
                 {
-                    value = value1;
+                    value = tokenValue;
                     return i == tokens.Length - 1;
                 }
 
-                if (value1 is not IDictionary<string, object?> childSettings1)
+                if (tokenValue is not IDictionary<string, object?> childSettings)
                     return false;
 
-                settings = childSettings1;
+                settings = childSettings;
             }
 
             return false;
