@@ -130,7 +130,7 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Ui
 
         private string GetWindowTitle(object content)
         {
-            return GetWindowTitle(content is INamed ? ((INamed)content).Name : string.Empty);
+            return GetWindowTitle(content is INamed named ? named.Name : string.Empty);
         }
 
         /// <summary>
@@ -142,8 +142,8 @@ namespace Oblatix.ManicTime.ServerWizard.Infrastructure.Ui
             if (owner is FrameworkElement element)
                 return element.FindAncestor<Window>();
 
-            if (owner is IViewAware && ((IViewAware)owner).AttachedView is FrameworkElement aware)
-                return aware.FindAncestor<Window>();
+            if (owner is IViewAware viewAware && viewAware.AttachedView is FrameworkElement attachedView)
+                return attachedView.FindAncestor<Window>();
 
             return null;
         }
